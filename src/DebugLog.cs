@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using QuantumLocked;
 
 namespace QuantumLocked;
 

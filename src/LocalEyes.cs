@@ -1,5 +1,4 @@
 using GameNetcodeStuff;
-using QuantumLocked.Enemies;
 using QuantumLocked.Eyes;
 using QuantumLocked.Network;
 using QuantumLocked.Overlay;

@@ -1,11 +1,8 @@
 using BepInEx;
 using BepInEx.Logging;
-using GameNetcodeStuff;
 using HarmonyLib;
 using LethalCompanyInputUtils.Api;
 using LethalCompanyInputUtils.BindingPathEnums;
-using LethalNetworkAPI;
-using QuantumLocked.Eyes;
 using QuantumLocked.Network;
 using UnityEngine.InputSystem;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection.Emit;
 using System.Runtime.CompilerServices;
@@ -7,7 +6,6 @@ using GameNetcodeStuff;
 using HarmonyLib;
 using QuantumLocked.Enemies;
 using QuantumLocked.Network;
-using Unity.Netcode;
 using UnityEngine;
 
 namespace QuantumLocked.Patches;
