@@ -75,8 +75,8 @@ internal sealed class LocalEyes : MonoBehaviour
         // longer counts as on the moon.
         var onMoon = !round.inShipPhase && round.shipDoorsEnabled && (!round.shipIsLeaving || !player.isInElevator);
         // True off the terminal, and at the terminal only while ReflexBlinksAtTerminal is set.
-        var atTerminal = !player.inTerminalMenu || gameplay.ReflexBlinksAtTerminal;
-        var reflexBlinksAllowed = !isSpectating && onMoon && atTerminal;
+        var terminalAllowsReflexBlinks = !player.inTerminalMenu || gameplay.ReflexBlinksAtTerminal;
+        var reflexBlinksAllowed = !isSpectating && onMoon && terminalAllowsReflexBlinks;
 
         // The Coil Head sight scan runs only until first sight, and only with open eyes, so it
         // costs nothing for the rest of the landing.
