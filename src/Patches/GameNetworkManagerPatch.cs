@@ -75,9 +75,8 @@ public class GameNetworkManagerPatch
         }
 
         var payload = Encoding.ASCII.GetString(request.Payload);
-        var split = payload.Split(Separator);
         // Matches the GUID only as a whole comma-separated field.
-        if (split.Contains(MyPluginInfo.PLUGIN_GUID))
+        if (payload.Split(Separator).Contains(MyPluginInfo.PLUGIN_GUID))
         {
             return;
         }
