@@ -10,7 +10,7 @@ namespace QuantumLocked;
 [Serializable]
 internal sealed class GameplaySettings
 {
-    /// Each second a Watching player is closed.
+    /// Seconds a Reflex Blink or a Manual Blink keeps the eyes closed.
     public float BlinkLength;
 
     /// Seconds between Reflex Blinks at zero Insanity.
