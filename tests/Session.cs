@@ -35,7 +35,6 @@ internal static class Session
         {
             Host.Run(command);
         }
-        Host.Player.isPlayerControlled = true;
         return Host;
     }
 }
